@@ -1,0 +1,8 @@
+using ReportLibrary.Interface;
+
+namespace ReportLibrary
+{
+    public partial class ReportProcessLibrary : IReportLibraryService
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Telerik.Reporting.ImageRendering.Pdf.Filters
+{
+    /// <summary>
+    /// Carries no options; neither filter shown reads it.
+    /// </summary>
+    internal class FilterParms
+    {
+    }
+}

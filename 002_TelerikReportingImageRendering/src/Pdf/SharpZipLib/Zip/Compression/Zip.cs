@@ -1,0 +1,38 @@
+namespace Telerik.Reporting.ImageRendering.Pdf.SharpZipLib.Zip.Compression
+{
+/// <summary>
+/// Deflate this stream.
+/// </summary>
+internal enum DeflateStrategy
+{
+	/// <summary>
+	/// The default strategy.
+	/// </summary>
+	Default = 0,
+
+	/// <summary>
+	/// This stategy will only allow longer string repetitions.  It is
+	/// useful for random data with a small character set.
+	/// </summary>
+	Filtered = 1,
+
+	/// <summary>
+	/// This strategy will not look for string repetitions at all.  It
+	/// only encodes with Huffman trees (which means, that more common
+	/// characters get a smaller encoding.
+	/// </summary>
+	HuffmanOnly = 2,
+}
+
+}
+
+
+namespace Telerik.Reporting.ImageRendering.Pdf
+{
+	
+	internal enum CreationOptions
+	{
+		Create = 0,
+		CreateIndirect = 1,
+	}
+}
