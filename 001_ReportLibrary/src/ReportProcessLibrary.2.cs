@@ -2,13 +2,13 @@ using Dapper;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using VellenoPosLibraryCore.Models;
+using ImsPosLibraryCore.Models;
 using ClosedXML.Excel;
 using System.Linq;
-using VellenoPosLibraryCore.Helper;
+using ImsPosLibraryCore.Helper;
 using System;
 using System.Threading.Tasks;
-using VellenoPosLibraryCore.DBConnection;
+using ImsPosLibraryCore.DBConnection;
 using ReportLibrary.Interface;
 
 namespace ReportLibrary

@@ -16,7 +16,7 @@ namespace ReportLibrary
     {
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Blocker Code Smell", "S2068:Credentials should not be hard-coded", Justification = "<Pending>")]
 
-        public async Task<FunctionResponse> loadReport(LoadReportRequest ReportCheck)
+        public async Task<FunctionResponse> loadReport(ConnectingUser conUser, LoadReportRequest ReportCheck)
         {
             try
             {                
