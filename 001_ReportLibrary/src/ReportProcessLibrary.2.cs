@@ -209,9 +209,10 @@ namespace ReportLibrary
                     workbook.Style.Font.FontName = "Lotus";
 
                     // load data rows
-                    DataRow[] splitted = mDataSet.Tables[0].Select("REPORTGROUP3 != 'False'");
+                    DataRow[] splitted = mDataSet.Tables[0].Select("REPORTGROUP3 <> 'False'");
 
-                    int i = (structure1?.Count() > 0) ? 2 : 1;
+                    // Table row 1 is the header row, so the data starts at row 2.
+                    int i = 2;
 
                     foreach (DataRow row in splitted)
                     {
