@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using Telerik.Reporting.Processing;
 
 namespace Telerik.Reporting.ImageRendering
 {
+	using Telerik.Reporting.Processing;
 	class RenderingItemCollection : List<RenderingItemBase>
     {
         /// <summary>
