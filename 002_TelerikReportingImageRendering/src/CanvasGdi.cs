@@ -33,6 +33,14 @@ namespace Telerik.Reporting.ImageRendering
 		}
 
 		/// <summary>
+		/// The graphics that text is measured on when no page is open.
+		/// </summary>
+		internal Graphics MeasureGraphics
+		{
+			get { return measureGraphics; }
+		}
+
+		/// <summary>
 		/// The graphics of the open page, or null between pages.
 		/// </summary>
 		internal Graphics PageGraphics
@@ -132,7 +140,7 @@ namespace Telerik.Reporting.ImageRendering
 		/// The GDI+ font in world units (millimetres); a family that is not installed falls back
 		/// to DejaVu Sans.
 		/// </summary>
-		System.Drawing.Font GetFont(Font font)
+		internal System.Drawing.Font GetFont(Font font)
 		{
 			string key = font.Name + "|" + font.Size + "|" + (int)font.Style;
 			System.Drawing.Font gdiFont;

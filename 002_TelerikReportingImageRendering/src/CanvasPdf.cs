@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
-using System.Drawing.Text;
 using System.IO;
 
 using PdfSharp.Drawing;
@@ -18,11 +17,7 @@ namespace Telerik.Reporting.ImageRendering
 	/// </summary>
 	internal class CanvasPdf : CanvasBase
 	{
-		const string FallbackFamily = "DejaVu Sans";
-
 		CanvasGdi measureCanvas;
-		Graphics lineGraphics;
-		Dictionary<string, System.Drawing.Font> gdiFonts = new Dictionary<string, System.Drawing.Font>();
 		XGraphics pageGraphics;
 		XGraphicsState clipState;
 
@@ -30,13 +25,6 @@ namespace Telerik.Reporting.ImageRendering
 			: base(composition)
 		{
 			measureCanvas = new CanvasGdi(composition);
-			// Prepared as the GDI+ canvas prepares its graphics, so lines break where its text does.
-			Bitmap bitmap = new Bitmap(1, 1);
-			bitmap.SetResolution(composition.Context.DpiX, composition.Context.DpiY);
-			lineGraphics = Graphics.FromImage(bitmap);
-			lineGraphics.PageUnit = GraphicsUnit.Pixel;
-			lineGraphics.ScaleTransform(composition.Context.DpiX / 25.4f, composition.Context.DpiY / 25.4f);
-			lineGraphics.TextRenderingHint = TextRenderingHint.AntiAlias;
 		}
 
 		/// <summary>
@@ -101,7 +89,8 @@ namespace Telerik.Reporting.ImageRendering
 		/// </summary>
 		List<string> SplitLines(string text, Font font, float width)
 		{
-			System.Drawing.Font gdiFont = GetGdiFont(font);
+			Graphics lineGraphics = measureCanvas.MeasureGraphics;
+			System.Drawing.Font gdiFont = measureCanvas.GetFont(font);
 			SizeF lineArea = new SizeF(font.WordWrap ? width : 100000f, gdiFont.GetHeight(lineGraphics));
 			List<string> lines = new List<string>();
 			int start = 0;
@@ -123,27 +112,6 @@ namespace Telerik.Reporting.ImageRendering
 				start += length;
 			}
 			return lines;
-		}
-
-		/// <summary>
-		/// The font that the GDI+ canvas makes: world units (mm), DejaVu Sans for a family that is
-		/// not installed.
-		/// </summary>
-		System.Drawing.Font GetGdiFont(Font font)
-		{
-			string key = font.Name + "|" + font.Size + "|" + (int)font.Style;
-			System.Drawing.Font gdiFont;
-			if (!gdiFonts.TryGetValue(key, out gdiFont))
-			{
-				gdiFont = new System.Drawing.Font(font.Name, font.Size * 25.4f / 72f, font.Style, GraphicsUnit.World);
-				if (!string.Equals(gdiFont.FontFamily.Name, font.Name, StringComparison.OrdinalIgnoreCase))
-				{
-					gdiFont.Dispose();
-					gdiFont = new System.Drawing.Font(FallbackFamily, font.Size * 25.4f / 72f, font.Style, GraphicsUnit.World);
-				}
-				gdiFonts.Add(key, gdiFont);
-			}
-			return gdiFont;
 		}
 
 		protected override void DrawImage(Image image, RectangleF destination, RectangleF clip)

@@ -96,7 +96,7 @@ namespace SqlServerStandIn
                 {
                     if (type == 0x12) { Send(PreLogin); continue; }
                     var t = new Tokens();
-                    // The reset-connection bit asks for a fresh session; there is no session state here.
+                    // The reset-connection bit asks for a fresh connection state; none is kept here.
                     if ((status & 0x18) != 0) t.EnvChange(18, new byte[] { 0, 0 });
                     if (type == 0x10) Login(data, t);
                     else if (type == 0x01) Batch(data, t);

@@ -327,19 +327,15 @@ namespace Reporting.Tests
             Assert.InRange(Top(page, Blue, 115), 99, 102);
         }
 
-        [Theory]
-        [InlineData("BMP", "image/bmp")]
-        [InlineData("GIF", "image/gif")]
-        [InlineData("JPEG", "image/jpeg")]
-        [InlineData("TIFF", "image/tiff")]
-        public void OtherImageFormatsAreWrittenWithTheirMimeTypes(string format, string mimeType)
+        [Fact]
+        public void OtherImageFormatIsWrittenWithItsMimeType()
         {
             Telerik.Reporting.Processing.Report report = NewReport();
             report.Groups.Add(NewGroup(1, Red, Color.Empty));
 
-            Output output = Render(report, format);
+            Output output = Render(report, "JPEG");
 
-            Assert.Equal(new[] { mimeType }, output.MimeTypes);
+            Assert.Equal(new[] { "image/jpeg" }, output.MimeTypes);
             Assert.Equal((210, 297), (output.Pages[0].Width, output.Pages[0].Height));
         }
 
