@@ -144,7 +144,7 @@ namespace Telerik.Reporting.ImageRendering
 				switch (currentPageArea)
 				{
 					case PageArea.Header:
-						return bodyTop - HeaderHeight;
+						return bodyTop - headerHeight;
 					case PageArea.Footer:
 						return bodyTop + bodyHeight;
 					default:
@@ -162,7 +162,7 @@ namespace Telerik.Reporting.ImageRendering
 					case PageArea.Header:
 						return bodyTop;
 					case PageArea.Footer:
-						return bodyTop + bodyHeight + FooterHeight;
+						return bodyTop + bodyHeight + footerHeight;
 					default:
 						return bodyTop + bodyHeight;
 				}
@@ -177,16 +177,6 @@ namespace Telerik.Reporting.ImageRendering
 		internal float CurrentRight
 		{
 			get { return left + context.PageWidth; }
-		}
-
-		float HeaderHeight
-		{
-			get { return headerHeight; }
-		}
-
-		float FooterHeight
-		{
-			get { return footerHeight; }
 		}
 
 		#endregion
@@ -207,7 +197,7 @@ namespace Telerik.Reporting.ImageRendering
 			headerHeight = SectionHeight(null == renderingReport ? null : renderingReport.PageHeader);
 			footerHeight = SectionHeight(null == renderingReport ? null : renderingReport.PageFooter);
 			// A band of at least 1 mm keeps the layout moving when the margins take the whole page.
-			bodyHeight = Math.Max(1f, context.PageHeight - HeaderHeight - FooterHeight);
+			bodyHeight = Math.Max(1f, context.PageHeight - headerHeight - footerHeight);
 			horizontalStarted = false;
 			left = 0;
 			calculatedWidth = 0;
@@ -303,7 +293,7 @@ namespace Telerik.Reporting.ImageRendering
 		{
 			return new RectangleF(
 				context.MarginLeft + rectangle.Left - left,
-				context.MarginTop + HeaderHeight + rectangle.Top - bodyTop,
+				context.MarginTop + headerHeight + rectangle.Top - bodyTop,
 				rectangle.Width,
 				rectangle.Height);
 		}

@@ -159,8 +159,6 @@ namespace Telerik.Reporting.Processing
 		ReportSection reportFooter;
 		readonly List<Group> groups = new List<Group>();
 		PageSettings pageSettings = new PageSettings();
-		int pageNumber;
-		int pageCount;
 
 		public PageSection PageHeader { get { return this.pageHeader; } set { this.pageHeader = value; } }
 		public PageSection PageFooter { get { return this.pageFooter; } set { this.pageFooter = value; } }
@@ -168,12 +166,6 @@ namespace Telerik.Reporting.Processing
 		public ReportSection ReportFooter { get { return this.reportFooter; } set { this.reportFooter = value; } }
 		public List<Group> Groups { get { return this.groups; } }
 		public PageSettings PageSettings { get { return this.pageSettings; } set { this.pageSettings = value; } }
-
-		/// <summary>
-		/// The page being drawn and the page count, as the renderer last announced them.
-		/// </summary>
-		public int PageNumber { get { return this.pageNumber; } }
-		public int PageCount { get { return this.pageCount; } }
 
 		/// <summary>
 		/// The report's parts in page order: sections and groups that are set.
@@ -194,15 +186,15 @@ namespace Telerik.Reporting.Processing
 			}
 		}
 
+		/// <summary>
+		/// The renderer announces each page it draws; this host keeps no page state.
+		/// </summary>
 		public void BeginRenderPage(int pageNumber, int pageCount)
 		{
-			this.pageNumber = pageNumber;
-			this.pageCount = pageCount;
 		}
 
 		public void EndRenderPage(int pageNumber, int pageCount)
 		{
-			this.pageNumber = 0;
 		}
 	}
 
