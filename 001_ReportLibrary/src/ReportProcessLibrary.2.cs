@@ -146,7 +146,7 @@ namespace ReportLibrary
                     string reportName = splitValue[2];
 
                     // load excel
-                    XLWorkbook workbook = new XLWorkbook(filePath);
+                    using XLWorkbook workbook = new XLWorkbook(filePath);
                     var worksheet = workbook.Worksheet("DATA");
 
                     if (worksheet == null)
@@ -177,7 +177,9 @@ namespace ReportLibrary
                         commandType: CommandType.StoredProcedure
                     );
 
+                    // Columns are written in display order.
                     List<ERPServer.DataAccess.ColumnStructure> reportFormats = structure
+                        .OrderBy(opt => Convert.ToInt16(opt.displayorder))
                         .Select(opt => new ERPServer.DataAccess.ColumnStructure()
                         {
                             columnname = opt.columnname,
@@ -202,7 +204,7 @@ namespace ReportLibrary
 
                     if (structure1?.Count() > 0)
                     {
-                        workbook = (XLWorkbook)addMultipleHeaderToExcelReport(workbook, reportName, 1, structure1.ToList(), structure1?.Count() ?? 0);
+                        addMultipleHeaderToExcelReport(workbook, reportName, 1, structure1.ToList(), structure1?.Count() ?? 0);
                     }
 
                     table.ShowRowStripes = false;

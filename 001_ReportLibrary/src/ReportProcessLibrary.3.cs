@@ -38,6 +38,11 @@ namespace ReportLibrary
                     string getreportcontextmenu = "SELECT * FROM reportcontextmenu WHERE REPORTNAME=@reportname";
                     var reportcontext = db.Query<ReportContextMenu>(getreportcontextmenu,new {reportname = ReportCheck.reportname},buffered:true).ToList();
                     var parameters = new DynamicParameters();
+                    // The procedure fills these two outputs, with or without filters; they are read
+                    // back only after both result sets have been read, because Dapper populates
+                    // output values once the grid reader is consumed.
+                    parameters.Add("@REPORTNAME",null,DbType.String,ParameterDirection.Output,5215585,null,null);
+                    parameters.Add("@REPCRITERIA",null,DbType.String,ParameterDirection.Output,5215585,null,null);
                
                     if(ReportCheck.reportparam != null)
                     {
@@ -52,11 +57,6 @@ namespace ReportLibrary
                                     parameters.Add(reportdetail.FirstOrDefault(x=>x.PROPNAME==key).PARAMNAME,criteria[key]);
                                 }
                             }
-                            // The procedure fills these two outputs; they are read back only after
-                            // both result sets have been read, because Dapper populates output
-                            // values once the grid reader is consumed.
-                            parameters.Add("@REPORTNAME",null,DbType.String,ParameterDirection.Output,5215585,null,null);
-                            parameters.Add("@REPCRITERIA",null,DbType.String,ParameterDirection.Output,5215585,null,null);
                             // Sales-hierarchy scoping is added only for central organisations and
                             // only for the listed report names; a missing hierarchy name or ID
                             // falls back to "%".
@@ -79,11 +79,10 @@ namespace ReportLibrary
                             };
                         }
                     }
-                    // Reads reportparam without a null check, so for these report names a null
-                    // reportparam throws and ends up in the outer catch.
+                    // A null reportparam asks for no time window.
                     if(ReportCheck.reportname == "Sales Collection ReportNONDMS" || ReportCheck.reportname == "Sales Collection ReportNONDMS_1" || ReportCheck.reportname == "Sales Collection ReportNONDMS_2" || ReportCheck.reportname == "Sales Collection ReportNONDMS_3" || ReportCheck.reportname == "Sales Collection ReportNONDMS_4")
                     {
-                        if(ReportCheck.reportparam.TIMWISEREPORT == 1)
+                        if(ReportCheck.reportparam?.TIMWISEREPORT == 1)
                         {
                             // Only the time of day matters here; a fixed date is prefixed so TIME1
                             // and TIME2 parse as DateTime values. An unparseable time throws and

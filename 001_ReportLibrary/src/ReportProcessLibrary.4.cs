@@ -73,10 +73,8 @@ namespace ReportLibrary
 
                 if (dynamicReport.reportmasterDetail.HASDYNAMICCOLUMNS == 1)
                 {
-                    // Array size is the header count minus the hidden ones in AllRep_Headers. If
-                    // the visible plain headers plus the "~" or "dynamic" headers exceed that
-                    // count, the writes below run past the end and the export fails with an error
-                    // response.
+                    // Array size is the header count minus the hidden ones in AllRep_Headers;
+                    // hidden headers are skipped in both passes below.
                     List<object> hiddenHeaders = AllRep_Headers.Where(x => ((dynamic)x).Visible == 0).ToList();
 
                     dHeader = new string[dtHeaders.Count - hiddenHeaders.Count];
@@ -104,11 +102,11 @@ namespace ReportLibrary
                             i++;
                         }
                     }
-                    // Second pass adds the dynamic columns after the visible static ones, so
-                    // static columns always come first in the sheet.
+                    // Second pass adds the visible dynamic columns after the visible static ones,
+                    // so static columns always come first in the sheet.
                     foreach (dynamic item in dtHeaders)
                     {
-                        if (item.MappingName.Contains("~") || item.HeaderOption == "dynamic")
+                        if ((item.MappingName.Contains("~") || item.HeaderOption == "dynamic") && item.Visible == 1)
                         {
                             dHeader[i] = item.ColHeader;
                             dHeaderNew[i] = item.MappingName;
@@ -203,7 +201,7 @@ namespace ReportLibrary
                         else if (determineIfExecutable.result == "Criteria")
                             sbReportParam.Append($"{dynamicReport.Criteria}");
                         else
-                            sbReportParam.Append($"{determineIfExecutable.result}: {param_Datas[item]}");
+                            sbReportParam.Append($"{determineIfExecutable.result}: {param_Datas[item]} ");
                     }
                 }
 
@@ -245,8 +243,8 @@ namespace ReportLibrary
 
                 ws.Cell(2, colIndex).Style.Alignment.WrapText = true;
 
-                ws.Cell(rowIndex, colIndex).Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Center;
-                ws.Cell(rowIndex, colIndex).Style.Alignment.Vertical = XLAlignmentVerticalValues.Center;
+                ws.Cell(2, colIndex).Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Center;
+                ws.Cell(2, colIndex).Style.Alignment.Vertical = XLAlignmentVerticalValues.Center;
 
                 ws.Cell(++rowIndex, colIndex).Value = sbReportParam;
                 ws.Range(ws.Cell(rowIndex, colIndex), ws.Cell(rowIndex, totalHeaderColumns)).Merge();

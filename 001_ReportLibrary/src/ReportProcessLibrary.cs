@@ -93,9 +93,8 @@ namespace ReportLibrary
                             };
                         }
 
-                        // Both fetches run before either result is checked. An error stored here
-                        // is replaced if the column lookup below succeeds, because that branch
-                        // overwrites status and result.
+                        // Both fetches run before either result is checked. A grouped error is
+                        // answered at once, so the column lookup below cannot overwrite it.
                         if (subRegion.status == "ok")
                         {
                             reportDataDictionary.Add("grouped", ((List<dynamic>)subRegion.result).ToList());
@@ -108,6 +107,7 @@ namespace ReportLibrary
                                 status = subRegion.status,
                                 result = "Error on getting grouped report data.Error Details: " + subRegion.result
                             };
+                            return response;
                         }
                     }
 
@@ -224,9 +224,9 @@ namespace ReportLibrary
                     jsonSerializerSettings.MissingMemberHandling = MissingMemberHandling.Ignore;
 
                     // Column names come from the first row only. Round-tripping it through JSON
-                    // turns the dynamic row into a key list in column order. Because
-                    // NullValueHandling is Ignore, any column whose value is null in that first
-                    // row is dropped and gets no layout entry at all.
+                    // turns the dynamic row into a key list in column order. NullValueHandling
+                    // Ignore skips null members of objects only; a dictionary keeps its null
+                    // entries, so a column whose value is null in that first row keeps its key.
                     var firstItemJson = JsonConvert.DeserializeObject<Dictionary<string, dynamic>>(JsonConvert.SerializeObject(firstItem), jsonSerializerSettings);
 
                     int i = 0;
@@ -385,13 +385,14 @@ namespace ReportLibrary
                         else
                         {
                             // With no configuration, master columns keep position 0 and their
-                            // default visibility. Only the detailed columns are numbered 1..n and
-                            // made visible.
+                            // default visibility, and grouped is master. Only the detailed columns
+                            // are numbered 1..n and made visible.
                             foreach (ReportFormat r in reportColumn)
                             {
                                 r.Size = 100;
 
                             }
+                            reportColumnGrouped = reportColumn.ToList();
                             int i1 = 1;
                             foreach (ReportFormat r in reportColumnDetailed)
                             {

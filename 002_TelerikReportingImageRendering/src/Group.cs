@@ -199,7 +199,7 @@ namespace Telerik.Reporting.ImageRendering
             }
             else
             {
-                base.KeepTogether(orientation);
+                return base.KeepTogether(orientation);
             }
 
             return 0.0f;

@@ -106,8 +106,8 @@ namespace Telerik.Reporting.ImageRendering
 			if( null != group.GroupFooter)
 			{
 				groupChild = RenderingItemFactory.CreateItem(group.GroupFooter, groupItem, composition);
-				groupItem.Items.AddItem(groupChild, groupItem, composition);
 				groupChild.MoveDownTo(maxChildBottom);
+				groupItem.Items.AddItem(groupChild, groupItem, composition);
 				maxChildBottom += groupChild.Measurements.Height;
 				groupItem.Footer = (GroupSection)groupChild;
 			}

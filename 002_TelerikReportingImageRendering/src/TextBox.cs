@@ -47,7 +47,7 @@ namespace Telerik.Reporting.ImageRendering
 						float difference = bottom - this.Measurements.Height;
 						// The 0.009 tolerance keeps rounding noise from resizing the box; the box
 						// shrinks only when CanShrink is set and grows only when CanGrow is set.
-						if (this.SourceTextBox.CanShrink && difference < 0.009f || this.SourceTextBox.CanGrow && 0.009f < difference)
+						if (this.SourceTextBox.CanShrink && difference < -0.009f || this.SourceTextBox.CanGrow && 0.009f < difference)
 						{
 							this.Measurements.AdjustHeightTo(bottom);
 						}

@@ -57,6 +57,11 @@ namespace Reporting.Tests
 
             Assert.Equal(3, source["detailed"].Count());
             Assert.Equal(new[] { ("Beverages", 17), ("Snacks", 8) }, source["grouped"].Select(r => ((string)r["ITEMGROUP"], (int)r["QTY"])));
+
+            // A procedure with no second result set: the grouped fetch fails and that is the answer.
+            JObject noSummary = await Report("Debtors Report", "grouped", "{\"OPT_TREE\":\"0\",\"CHK_SHOWAGEINGREPORT\":1,\"D1\":\"30\",\"D2\":\"60\",\"D3\":\"90\",\"D4\":\"120\"}");
+            Assert.Equal(("error", "error"), ((string)noSummary["status"], (string)noSummary["result"]["status"]));
+            Assert.StartsWith("Error on getting grouped report data.", (string)noSummary["result"]["result"]);
         }
 
         [Fact]
@@ -68,7 +73,7 @@ namespace Reporting.Tests
             Assert.All(columns["master"], c => Assert.Equal((0, 100, 0), ((int)c["ColPosition"], (int)c["Size"], (int)c["Visible"])));
             Assert.Equal(new[] { 1, 2, 3, 4, 5 }, columns["detailed"].Select(c => (int)c["ColPosition"]));
             Assert.All(columns["detailed"], c => Assert.Equal(1, (int)c["Visible"]));
-            Assert.Empty(columns["grouped"]);
+            Assert.Equal(Columns(columns["master"]), Columns(columns["grouped"]));
         }
 
         [Fact]

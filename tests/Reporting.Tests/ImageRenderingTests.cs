@@ -181,6 +181,19 @@ namespace Reporting.Tests
             Assert.Equal(2, output.Pages.Count);
             Assert.Equal((10, -1, -1), (Top(output.Pages[0], Red), Top(output.Pages[0], Blue), Top(output.Pages[0], Green)));
             Assert.Equal((-1, 10, 20), (Top(output.Pages[1], Red), Top(output.Pages[1], Blue), Top(output.Pages[1], Green)));
+
+            // A group footer breaks at its place under the details.
+            report = NewReport();
+            group = NewGroup(2, Red, Color.Empty);
+            group.GroupFooter = Section<GroupSection>(10, Box(0, 10, Blue));
+            group.GroupFooter.PageBreak = Telerik.Reporting.PageBreak.Before;
+            report.Groups.Add(group);
+
+            output = Render(report);
+
+            Assert.Equal(2, output.Pages.Count);
+            Assert.Equal((10, -1), (Top(output.Pages[0], Red), Top(output.Pages[0], Blue)));
+            Assert.Equal((-1, 10), (Top(output.Pages[1], Red), Top(output.Pages[1], Blue)));
         }
 
         [Theory]

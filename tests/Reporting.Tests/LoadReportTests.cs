@@ -38,6 +38,10 @@ namespace Reporting.Tests
             Assert.Equal(3, result["reportdetails_sub"].Count());
             Assert.Equal("Item ledger", (string)result["contextmenu_sub"][0]["MENUNAME"]);
             Assert.Equal("sproc_Sales", (string)result["reportmaster"]["PROCNAME"]);
+
+            // No filters: the procedure runs on its defaults, and its report name still comes back.
+            JObject unfiltered = await Load("sales-report", null);
+            Assert.Equal(("ok", 4, "Sales Report"), ((string)unfiltered["status"], unfiltered["result"]["data"].Count(), (string)unfiltered["result"]["reportname"]));
         }
 
         [Fact]

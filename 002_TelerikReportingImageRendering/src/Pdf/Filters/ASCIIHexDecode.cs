@@ -50,6 +50,8 @@ namespace Telerik.Reporting.ImageRendering.Pdf.Filters
                 byte[] odata = data;
                 data = new byte[length];
                 odata.CopyTo(data, 0);
+                // A missing last digit is read as '0'.
+                data[length - 1] = 48;
             }
 
             length = length >> 1;
@@ -60,8 +62,9 @@ namespace Telerik.Reporting.ImageRendering.Pdf.Filters
                 byte b1 = data[j++];
                 byte b2 = data[j++];
 
-                // Digits above '9' (57) are read as letters, so "3C" gives 3 * 16 + 12 = 60.
-                outdata[i] = (byte)(((b1 > 57) ? b1 - 55 : b1 - 48) * 16 + ((b2 > 57) ? b2 - 55 : b2 - 48));
+                // Digits above '9' (57) are read as letters of either case (the 32 bit is cleared
+                // first), so "3C" and "3c" give 3 * 16 + 12 = 60.
+                outdata[i] = (byte)(((b1 > 57) ? (b1 & 0xDF) - 55 : b1 - 48) * 16 + ((b2 > 57) ? (b2 & 0xDF) - 55 : b2 - 48));
             }
 
             return outdata;

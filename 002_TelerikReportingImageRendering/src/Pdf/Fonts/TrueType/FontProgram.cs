@@ -40,9 +40,11 @@ namespace Telerik.Reporting.ImageRendering.Pdf.Fonts.TrueType
             this.bytes = new byte[dataSize];
 			int result = NativeMethods.GetFontData(dc, dwTable, 0, this.bytes, this.bytes.Length);
 
-			// The previous font is restored before the DC is released.
+			// The previous font is restored before the DC is released, and the font handle that
+			// ToHfont created is deleted.
 			NativeMethods.SelectObject(dc, oldFont);
 			NativeMethods.ReleaseDC(IntPtr.Zero, dc);
+			NativeMethods.DeleteObject(fontHandle);
 
             // Tables are parsed right away, so a font whose data cannot be parsed fails
             // construction.
