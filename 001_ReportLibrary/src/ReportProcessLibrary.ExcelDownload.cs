@@ -138,7 +138,7 @@ namespace ReportLibrary
 
                 if (data != null)
                 {
-                    var splitValue = ((dynamic)data).ReportPath
+                    var splitValue = data.ReportPath
                         .Split(new[] { "*#*" }, StringSplitOptions.None);
 
                     string filePath = splitValue[0];
@@ -169,7 +169,7 @@ namespace ReportLibrary
                         };
                     }
 
-                    var structure1 = await connection.QueryAsync<ERPServer.DataAccess.ColumnSetting>(param.COLUMNSETTING);
+                    var columnSettings = await connection.QueryAsync<ERPServer.DataAccess.ColumnSetting>(param.COLUMNSETTING);
 
                     var structure = await connection.QueryAsync<ERPServer.DataAccess.ColumnStructure>(
                         "sproc_Report_Download_GetColumnStructure",
@@ -193,7 +193,7 @@ namespace ReportLibrary
                     // header formatting
                     for (int j = 0; j < reportFormats.Count; j++)
                     {
-                        table.HeadersRow().Cell(j + 1).Value = (object)reportFormats[j].displayname;
+                        table.HeadersRow().Cell(j + 1).Value = reportFormats[j].displayname;
                         table.HeadersRow().Cell(j + 1).Style.Font.SetBold();
                         table.HeadersRow().Cell(j + 1).Style.Fill.BackgroundColor = XLColor.Tan;
                         table.HeadersRow().Cell(j + 1).Style.Border.RightBorder = XLBorderStyleValues.Thin;
@@ -202,9 +202,9 @@ namespace ReportLibrary
                         table.HeadersRow().Cell(j + 1).Style.Border.BottomBorder = XLBorderStyleValues.Thin;
                     }
 
-                    if (structure1?.Count() > 0)
+                    if (columnSettings?.Count() > 0)
                     {
-                        addMultipleHeaderToExcelReport(workbook, reportName, 1, structure1.ToList(), structure1?.Count() ?? 0);
+                        addMultipleHeaderToExcelReport(workbook, reportName, 1, columnSettings.ToList(), columnSettings?.Count() ?? 0);
                     }
 
                     table.ShowRowStripes = false;
@@ -291,8 +291,6 @@ namespace ReportLibrary
                 {
                     if (i > 1)
                     {
-                        String title = worksheet.Cell(mergerowheader, i - 1).Value.ToString();
-
                         if (mergevalue == k.MergeHeader)
                         {
                             worksheet.Range(worksheet.Cell(mergerowheader, c), worksheet.Cell(mergerowheader, i)).Merge();
@@ -344,7 +342,6 @@ namespace ReportLibrary
         public FunctionResponse getParameteDisplayName(string parameterName, dynamic value) {
             try
             {
-                string parameterValue="";
                 Dictionary<string, dynamic> dictonary = new Dictionary<string, dynamic>();
                 dictonary.Add("DATE1", "Criteria");
                 dictonary.Add("DATE", "@As On Dated ");
@@ -372,19 +369,18 @@ namespace ReportLibrary
                 dictonary.Add("SALESMANDISPLAYNAME", "@Salesman Name");
                 if (dictonary.ContainsKey(parameterName))
                 {
-                    if (((dynamic)value) == "" || ((dynamic)value == "%"))
+                    if (value == "" || value == "%")
                     {
                         return new FunctionResponse() { status = "error", result = "" };
                     }
                     else { 
-                    parameterValue=dictonary[parameterName];
-                    return new FunctionResponse() { status = "ok", result = parameterValue };
+                    return new FunctionResponse() { status = "ok", result = dictonary[parameterName] };
                     }
 
                 }
                 else
                 {
-                    return new FunctionResponse() { status = "error", result = "Please add parameter on Dictonary" }; ;
+                    return new FunctionResponse() { status = "error", result = "Please add parameter on Dictonary" };
                 }
             }catch(Exception ex)
             {

@@ -193,15 +193,15 @@ namespace ReportLibrary
                     // Each parameter is turned into filter text. "nolabel" writes the bare value,
                     // "Criteria" writes the report's criteria text, and any other result is used
                     // as the label before the value.
-                    FunctionResponse determineIfExecutable = getParameteDisplayName(item, param_Datas[item]);
-                    if (determineIfExecutable.status=="ok")
+                    FunctionResponse displayName = getParameteDisplayName(item, param_Datas[item]);
+                    if (displayName.status=="ok")
                     {
-                        if (determineIfExecutable.result == "nolabel")
+                        if (displayName.result == "nolabel")
                             sbReportParam.Append($" {param_Datas[item]} ");
-                        else if (determineIfExecutable.result == "Criteria")
+                        else if (displayName.result == "Criteria")
                             sbReportParam.Append($"{dynamicReport.Criteria}");
                         else
-                            sbReportParam.Append($"{determineIfExecutable.result}: {param_Datas[item]} ");
+                            sbReportParam.Append($"{displayName.result}: {param_Datas[item]} ");
                     }
                 }
 
@@ -270,8 +270,8 @@ namespace ReportLibrary
                     // deleted.
                     if (dtDynamicData.Columns.Contains("FFLG"))
                     {
-                        int nooftotcolumns = (int)ws.ColumnsUsed().Count();
-                        int totusedrows = (int)ws.RowsUsed().Count();
+                        int nooftotcolumns = ws.ColumnsUsed().Count();
+                        int totusedrows = ws.RowsUsed().Count();
 
                         var firstRow = ws.FirstRowUsed().RowUsed();
                         var secondRow = firstRow.RowBelow();
@@ -306,8 +306,7 @@ namespace ReportLibrary
                     int sum = rowIndex + dtDynamicData.Rows.Count;
                     ws.Cell(sum, colIndex).InsertData(dtTotalDatas);
 
-                    int ccvv = dtTotalDatas.Rows.Count;
-                    for (int j = 0; j < ccvv; j++)
+                    for (int j = 0; j < dtTotalDatas.Rows.Count; j++)
                     {
                         // Each total row gets the same tan fill and bold font as the header row,
                         // across the header width.
@@ -319,23 +318,19 @@ namespace ReportLibrary
 
                 }
 
-                FunctionResponse result = new FunctionResponse()
+                return new FunctionResponse()
                 {
                     status = "ok",
                     result = wb
                 };
-
-                return result;
             }
             catch (Exception ex)
             {
-                FunctionResponse result = new FunctionResponse()
+                return new FunctionResponse()
                 {
                     status = "error",
                     result = ex.Message
                 };
-
-                return result;
             }
         }
     }

@@ -20,7 +20,7 @@ namespace ReportLibrary
         {
             try
             {                
-               using(IDbConnection db = new SqlConnection((conUser.MasterDBConnectionString)))
+               using(IDbConnection db = new SqlConnection(conUser.MasterDBConnectionString))
                {
                     db.Open();
                     string getReportMaster = "SELECT * FROM REPORTMASTER WHERE reportname_path = @reportname";

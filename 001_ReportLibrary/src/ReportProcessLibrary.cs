@@ -11,7 +11,6 @@ using ERPServer.DataAccess;
 using ReportLibrary.Interface;
 using Newtonsoft.Json;
 using ClosedXML.Excel;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace ReportLibrary
 {
@@ -21,7 +20,7 @@ namespace ReportLibrary
         /// The constructor argument is not used; every method receives its connection string from
         /// the caller.
         /// </summary>
-        public ReportProcessLibrary(String conenctionString)
+        public ReportProcessLibrary(String connectionString)
         {
         }
 
@@ -57,55 +56,55 @@ namespace ReportLibrary
                     // fails when the layout lookup below reads the "detailed" entry.
                     if (R.actionname == "detailed")
                     {
-                        var region = await this.getReportData(connectionString, source.Data, R.Rparam, R.priceType, R.calculationtype, RD);
+                        var detailedData = await this.getReportData(connectionString, source.Data, R.Rparam, R.priceType, R.calculationtype, RD);
 
-                        if (region.status == "ok")
+                        if (detailedData.status == "ok")
                         {
-                            reportDataDictionary.Add("detailed", ((List<dynamic>)region.result).ToList());
+                            reportDataDictionary.Add("detailed", ((List<dynamic>)detailedData.result).ToList());
                         }
                         else
                         {
                             response.status = "error";
                             response.result = new
                             {
-                                status = region.status,
-                                result = "Error on getting detailed report data.Error Details: " + region.result
+                                status = detailedData.status,
+                                result = "Error on getting detailed report data.Error Details: " + detailedData.result
                             };
                         }
 
                     }
                     else if (R.actionname == "grouped")
                     {
-                        var region = await this.getReportData(connectionString, source.Data, R.Rparam, R.priceType, R.calculationtype, RD);
-                        var subRegion = await this.GetReportDataSummary(connectionString, source.Data, R.Rparam, R.priceType, R.calculationtype, RD);
+                        var detailedData = await this.getReportData(connectionString, source.Data, R.Rparam, R.priceType, R.calculationtype, RD);
+                        var groupedData = await this.GetReportDataSummary(connectionString, source.Data, R.Rparam, R.priceType, R.calculationtype, RD);
 
-                        if (region.status == "ok")
+                        if (detailedData.status == "ok")
                         {
-                            reportDataDictionary.Add("detailed", ((List<dynamic>)region.result).ToList());
+                            reportDataDictionary.Add("detailed", ((List<dynamic>)detailedData.result).ToList());
                         }
                         else
                         {
                             response.status = "error";
                             response.result = new
                             {
-                                status = region.status,
-                                result = "Error on getting detailed report data.Error Details: " + region.result
+                                status = detailedData.status,
+                                result = "Error on getting detailed report data.Error Details: " + detailedData.result
                             };
                         }
 
                         // Both fetches run before either result is checked. A grouped error is
                         // answered at once, so the column lookup below cannot overwrite it.
-                        if (subRegion.status == "ok")
+                        if (groupedData.status == "ok")
                         {
-                            reportDataDictionary.Add("grouped", ((List<dynamic>)subRegion.result).ToList());
+                            reportDataDictionary.Add("grouped", ((List<dynamic>)groupedData.result).ToList());
                         }
                         else
                         {
                             response.status = "error";
                             response.result = new
                             {
-                                status = subRegion.status,
-                                result = "Error on getting grouped report data.Error Details: " + subRegion.result
+                                status = groupedData.status,
+                                result = "Error on getting grouped report data.Error Details: " + groupedData.result
                             };
                             return response;
                         }
