@@ -126,16 +126,16 @@ namespace Telerik.Reporting.ImageRendering
                 {
                     float top = 0.0f;
 
-                    RenderingItemBase firstDetail = items[0];
-                    if (firstDetail.Measurements.VerticalState != Measurement.State.OutOfFlow &&
-                        firstDetail.Measurements.VerticalState != Measurement.State.TopOfPageOutOfFlow)
+                    RenderingItemBase firstItem = items[0];
+                    if (firstItem.Measurements.VerticalState != Measurement.State.OutOfFlow &&
+                        firstItem.Measurements.VerticalState != Measurement.State.TopOfPageOutOfFlow)
                     {
                         // Differences of 0.01 or less are ignored to avoid float noise.
-                        if (Math.Abs(firstDetail.Measurements.Top - this.Measurements.Top) > .01)
+                        if (Math.Abs(firstItem.Measurements.Top - this.Measurements.Top) > .01)
                         {
-                            top = firstDetail.Measurements.Top - this.Measurements.Top;
+                            top = firstItem.Measurements.Top - this.Measurements.Top;
                             this.Measurements.DeltaY += top;
-                            this.Measurements.Top = firstDetail.Measurements.Top;
+                            this.Measurements.Top = firstItem.Measurements.Top;
                         }
                     }
 

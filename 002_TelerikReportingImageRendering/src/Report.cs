@@ -535,10 +535,10 @@ namespace Telerik.Reporting.ImageRendering
             section.Measurements.Width = this.composition.Context.PageWidth;
             section.RestartContent();
 
-            float b, a;
+            float distance, extent;
             // Horizontal is measured before vertical so the height is measured at the final width.
-            section.CalculatePage(CompositionBase.Orientation.Horizontal, out a, out b);
-            section.CalculatePage(CompositionBase.Orientation.Vertical, out a, out b);
+            section.CalculatePage(CompositionBase.Orientation.Horizontal, out extent, out distance);
+            section.CalculatePage(CompositionBase.Orientation.Vertical, out extent, out distance);
 			section.RenderToPage(section.Measurements);
 		}
 

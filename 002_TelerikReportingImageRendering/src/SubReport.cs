@@ -11,9 +11,9 @@ namespace Telerik.Reporting.ImageRendering
 			// Offsets the first child by the container's left and top padding once, at creation.
 			if (Items.Count > 0)
 			{
-				RenderingItemBase renderingItemBase = items[0];
-				renderingItemBase.MoveRight(Measurements.PadLeft);
-				renderingItemBase.MoveDown(Measurements.PadTop);
+				RenderingItemBase firstItem = items[0];
+				firstItem.MoveRight(Measurements.PadLeft);
+				firstItem.MoveDown(Measurements.PadTop);
 			}
 		}
 	}
