@@ -53,7 +53,7 @@ namespace Telerik.Reporting.ImageRendering
 		{
 			List<string> lines = SplitLines(text, font, pageRectangle.Width);
 			// The style flags have the same values in both enumerations.
-			XFont pdfFont = new XFont(font.Name, font.Size, (XFontStyleEx)(int)font.Style);
+			XFont pdfFont = new XFont(font.Name, font.Size, (XFontStyleEx)font.Style);
 			// Lines are spaced as GDI+ measures one line, the glyphs centred in that space.
 			double lineHeight = composition.UnitConverter.MillimetersToPoints(measureCanvas.MeasureString("X", font, new SizeF(100000f, 100000f)).Height);
 			XRect box = ToPoints(pageRectangle);

@@ -44,8 +44,6 @@ namespace Telerik.Reporting.ImageRendering
             CreateStream createStreamCallback, EvaluateHeaderFooterExpressions evalHeaderFooterCallback,
             int startPage, int endPage, bool render)
         {
-            int pageCount = 0;
-            int start = Environment.TickCount;
 			
             composition.RenderingReport = (Report)report;
             if (render)

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Telerik.Reporting.ImageRendering
 {
     /// <summary>
-    /// Summary description for StateRenderingItem.
+    /// Summary description for ItemState.
     /// </summary>
     class ItemState
     {
@@ -50,7 +50,7 @@ namespace Telerik.Reporting.ImageRendering
     }
 
     /// <summary>
-    /// Summary description for ItemState.
+    /// Summary description for ContainerItemState.
     /// </summary>
     class ContainerItemState : ItemState
     {

@@ -56,7 +56,7 @@ namespace Telerik.Reporting.ImageRendering
                 {
                     // "first level" items are children of _ReportBase, _SectionBase and _ReportItem
                     // The last type needs an adjustment. In order to be rendered correctly they should 
-                    // be shifted down by the top of the parent item because their Measuements.Top value is relative to the parent item
+                    // be shifted down by the top of the parent item because their Measurements.Top value is relative to the parent item
                     item.MoveDown(parent.Measurements.Top);
                 }
                 

@@ -22,7 +22,7 @@ namespace Telerik.Reporting.ImageRendering
 		internal TextBox(Telerik.Reporting.Processing.ReportItemBase source, RenderingItemBase parent, CompositionBase composition) : 
 			base(source, parent, composition)
 		{
-            this.font = this.composition.Canvas.CreateFont(((Telerik.Reporting.Processing.ReportItemBase)this.SourceTextBox).Style);
+            this.font = this.composition.Canvas.CreateFont(this.SourceTextBox.Style);
 			// Wrapping applies only to multiline boxes.
 			this.font.WordWrap = SourceTextBox.Multiline ? SourceTextBox.TextWrap : false;
 		}

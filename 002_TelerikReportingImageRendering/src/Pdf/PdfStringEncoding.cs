@@ -3,8 +3,8 @@ using System;
 namespace Telerik.Reporting.ImageRendering.Pdf
 {
 	/// <summary>
-	/// Marked as flags, but the values are plain ordinals; Unicode equals StandardEncoding |
-	/// MacMacExpert-free combination 2|4, so bitwise tests mix values.
+	/// Marked as flags, but the values are plain ordinals; Unicode (6) equals PDFDocEncoding |
+	/// MacRomanEncoding (2|4), so bitwise tests mix values.
 	/// </summary>
 	[Flags]
 	public enum PdfStringEncoding

@@ -35,10 +35,8 @@ namespace Telerik.Reporting.ImageRendering.Pdf.Fonts.TrueType
 			// Table 0 at offset 0 asks GetFontData for the whole font file; a null buffer makes
 			// the call return only the size.
 			int dataSize = NativeMethods.GetFontData(dc, dwTable, 0, null, 0);
-            int lastError = Marshal.GetLastWin32Error();
-            lastError.GetType();
             this.bytes = new byte[dataSize];
-			int result = NativeMethods.GetFontData(dc, dwTable, 0, this.bytes, this.bytes.Length);
+			NativeMethods.GetFontData(dc, dwTable, 0, this.bytes, this.bytes.Length);
 
 			// The previous font is restored before the DC is released, and the font handle that
 			// ToHfont created is deleted.
