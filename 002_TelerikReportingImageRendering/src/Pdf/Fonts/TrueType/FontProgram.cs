@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using Telerik.Reporting.ImageRendering.Pdf.Native;
 
 namespace Telerik.Reporting.ImageRendering.Pdf.Fonts.TrueType
